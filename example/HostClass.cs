@@ -4,7 +4,6 @@
 //   SupportTaroHost.exe [/open] "<pair>" "<style>" <input> <output> [<input> <output> ...]
 using System;
 using System.IO;
-using System.Windows.Threading;
 using Microsoft.Win32;
 using SupportTaro;
 
@@ -14,9 +13,6 @@ namespace SupportTaroHost
 	{
 		public const string c_regTaroFolderKey = @"HKEY_LOCAL_MACHINE\Software\Justsystem\Common\SETUP\Folder";
 		public const string c_regAddinManagerKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\DalleTia_Corp\KoryaV19P\AddinManager\FileInformation";
-
-		private DispatcherFrame m_frame = new DispatcherFrame();
-		private bool m_bDone = false;
 
 		// Taro and both add-ins stand in the given folder.
 		public static void WriteInstallerEntries(string folder)
@@ -37,11 +33,6 @@ namespace SupportTaroHost
 			{
 				HostClass progress = new HostClass();
 				addin.TranslateTaroDocumet(args[i], args[i + 1], args[first], args[first + 1], progress, first == 1);
-				// Runs the thread's dispatcher, as the host's message loop does, until Done comes.
-				if (!progress.m_bDone)
-				{
-					Dispatcher.PushFrame(progress.m_frame);
-				}
 			}
 			addin.Term();
 		}
@@ -64,8 +55,6 @@ namespace SupportTaroHost
 		public void Done(int result)
 		{
 			Console.WriteLine("done " + result);
-			m_bDone = true;
-			m_frame.Continue = false;
 		}
 	}
 }

@@ -115,6 +115,7 @@ namespace SupportTaro
                     TaroExe = (string)keyAppRoot.GetValue(name) + "\\taro" + seq.ToString() + ".exe";
 
 					var ret3 = System.IO.File.Exists(TaroExe);
+					keyAppRoot.Close();
 				}
 
 				// 2011/0/5 Taro_EJ,Taro_JE化対応
@@ -143,9 +144,10 @@ namespace SupportTaro
 
                 if (IsCancel())
                 {
-                    // Cancellation only resets state and does not stop polling. The tick still
-                    // goes on to check the timestamp.
+                    // Cancellation resets state, reports the document as not done and stops polling.
                     Canceled();
+                    Done(0);
+                    return;
                 }
 
                 System.DateTime lastWriteTime = System.IO.File.GetLastWriteTime(m_strDestFile);
@@ -155,8 +157,8 @@ namespace SupportTaro
 
                 if (bLastWriteTimeChanged)
                 {
-                    // Done can also be reached from the polling loop and from p_Exited, so one
-                    // write may be reported more than once.
+                    // Done can also be reached from the polling loop, which stops this timer first,
+                    // and from p_Exited.
                     Done(1);
                 }
                 else
@@ -268,6 +270,8 @@ namespace SupportTaro
 
 
 				m_bOpend = bOpen;
+				m_bDone = false;
+				totalsize = 2;
 
 				fGrinderProgress = pProgress ;
 
@@ -312,12 +316,20 @@ namespace SupportTaro
 
 				// Busy-waits on the calling thread, re-reading the copy's timestamp until it
 				// differs from the one taken after the copy. An unchanged file keeps the call
-				// here.
+				// here until the progress object cancels.
 				while (m_bDone == false)
 				{
+					if (IsCancel())
+					{
+						TaroTimer.Stop();
+						Canceled();
+						Done(0);
+						break;
+					}
 					string lastWriteTime = System.IO.File.GetLastWriteTime(m_strDestFile).ToString();
                     if (!(LastWriteTime == lastWriteTime))
                     {
+						TaroTimer.Stop();
 						this.m_bDone = true;
 						Done( 1 );
                         break;

@@ -28,7 +28,6 @@ namespace SupportTaro.Tests
 		{
 			public List<string> Calls = new List<string>();
 			public int Cancel = 0;
-			public DispatcherFrame Frame = new DispatcherFrame();
 
 			public int IsCancel()
 			{
@@ -48,7 +47,6 @@ namespace SupportTaro.Tests
 			public void Done(int result)
 			{
 				Calls.Add("done " + result);
-				Frame.Continue = false;
 			}
 		}
 
@@ -61,8 +59,9 @@ namespace SupportTaro.Tests
 			return path;
 		}
 
-		// Translates as the host does, running the dispatcher until Done. A message box is closed as
-		// a user would, and the number closed is returned.
+		// Translates as the host does. Done must come before the call returns; the dispatcher then runs
+		// past the poll interval, so that a timer left running would report again. A message box is
+		// closed as a user would, and the number closed is returned.
 		private int Translate(ISupportTaroInterface addin, string input, string output, string pair, Progress progress)
 		{
 			int closed = 0;
@@ -79,10 +78,14 @@ namespace SupportTaro.Tests
 			closer.Start();
 			addin.TranslateTaroDocumet(input, output, pair, "standard", progress, false);
 			closer.Stop();
-			if (!progress.Calls.Any(call => call.StartsWith("done")))
-			{
-				Dispatcher.PushFrame(progress.Frame);
-			}
+			Assert.Contains(progress.Calls, call => call.StartsWith("done"));
+			DispatcherFrame frame = new DispatcherFrame();
+			DispatcherTimer wait = new DispatcherTimer();
+			wait.Interval = TimeSpan.FromMilliseconds(700);
+			wait.Tick += (sender, e) => frame.Continue = false;
+			wait.Start();
+			Dispatcher.PushFrame(frame);
+			wait.Stop();
 			return closed;
 		}
 
@@ -128,7 +131,7 @@ namespace SupportTaro.Tests
 		}
 
 		[Fact]
-		public void PollTimerFinishesALaterDocumentAndSeesCancel()
+		public void FinishesALaterDocumentAndCancelEndsTheWait()
 		{
 			ISupportTaroInterface addin = new SupportTaroClass();
 			addin.Init();
@@ -140,7 +143,7 @@ namespace SupportTaro.Tests
 			Progress canceled = new Progress();
 			canceled.Cancel = 1;
 			Translate(addin, Input("3.jtd", "three\n"), Path.Combine(m_folder, "3-out.jtd"), "English to Japanese", canceled);
-			Assert.Equal(new[] { "total 2", "processed 0", "done 1" }, canceled.Calls);
+			Assert.Equal(new[] { "total 2", "processed 0", "done 0" }, canceled.Calls);
 		}
 	}
 }
