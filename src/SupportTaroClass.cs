@@ -10,13 +10,13 @@ namespace SupportTaro
 	public interface ISupportTaroInterface
 	{
 		[DispId(1)]
-		new void Init();
+		void Init();
 
 		[DispId(2)]
-		new void Term();
+		void Term();
 
 		[DispId(4)]
-		new void TranslateTaroDocumet(string sInputName, string sOutputName, string sEnginePair, string sEnginePref, GrinderLib.IGrinderProgress pProgress, Boolean bOpen);
+		void TranslateTaroDocumet(string sInputName, string sOutputName, string sEnginePair, string sEnginePref, GrinderLib.IGrinderProgress pProgress, Boolean bOpen);
 	};
 
 	[Guid("BB2924BB-54E3-4A6D-967C-4E29AC1F5C17"), ClassInterface(ClassInterfaceType.None), ProgId("K19PSupportTaro.SupportTaroClass"), ComVisible(true)]
