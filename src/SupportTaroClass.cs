@@ -87,7 +87,7 @@ namespace SupportTaro
 		{
 			try
 			{
-				RegistryKey keyAppRoot = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Justsystem\\Common\\SETUP\\Folder");
+				RegistryKey keyAppRoot = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(REGKEY_SETUPCOMMONFOLDER);
 				if ( keyAppRoot != null )
 				{
 					int seq = 0; string name = "";
