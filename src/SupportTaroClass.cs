@@ -91,17 +91,16 @@ namespace SupportTaro
 				if ( keyAppRoot != null )
 				{
 					int seq = 0; string name = "";
-					string[] ret = keyAppRoot.GetValueNames();
-					foreach (string x in ret.Where((string x) => x.StartsWith("Taro") | x.StartsWith("TARO")))
+					string[] valueNames = keyAppRoot.GetValueNames();
+					foreach (string x in valueNames.Where(x => x.StartsWith("Taro") | x.StartsWith("TARO")))
 					{
 						if (x.StartsWith("Taro") | x.StartsWith("TARO"))
 						{
 							int no = 0;
 							// Strips the prefix so only the trailing number is parsed. Entries
 							// whose remainder is not an integer are skipped by TryParse.
-							var str = x.Replace("Taro", "").Replace("TARO", "");
-							var ret2 = int.TryParse(str, out no);
-							if (ret2 == true && no > seq)
+							var numberText = x.Replace("Taro", "").Replace("TARO", "");
+							if (int.TryParse(numberText, out no) && no > seq)
 							{
 								seq = no;
 								name = x;
@@ -114,7 +113,6 @@ namespace SupportTaro
                     // "...\taro21.exe". If no entry parses, name stays empty and seq stays 0.
                     TaroExe = (string)keyAppRoot.GetValue(name) + "\\taro" + seq.ToString() + ".exe";
 
-					var ret3 = System.IO.File.Exists(TaroExe);
 					keyAppRoot.Close();
 				}
 
