@@ -241,7 +241,7 @@ namespace SupportTaro
 			if ( fGrinderProgress != null ) 
 			{
 				// The progress object signals cancel with 1, and any other value means continue.
-				flag = ( fGrinderProgress.IsCancel() == 1 ? true : false);
+				flag = ( fGrinderProgress.IsCancel() == 1 );
 			}
 			IsCanceled = flag;
 			return flag;
@@ -325,7 +325,7 @@ namespace SupportTaro
 						break;
 					}
 					string lastWriteTime = System.IO.File.GetLastWriteTime(m_strDestFile).ToString();
-                    if (!(LastWriteTime == lastWriteTime))
+                    if (LastWriteTime != lastWriteTime)
                     {
 						TaroTimer.Stop();
 						this.m_bDone = true;
@@ -339,7 +339,7 @@ namespace SupportTaro
 			{
 				string ex2 = ex.ToString();
                 // Cuts the text at the first "場所" so the message shows only the part before it.
-                if (ex2.Contains("場所") == true)
+                if (ex2.Contains("場所"))
 			    {
 					ex2 = ex2.Substring(0, ex2.IndexOf("場所"));
 			    }
