@@ -337,15 +337,15 @@ namespace SupportTaro
 			}
 			catch (Exception ex)
 			{
-				string ex2 = ex.ToString();
+				string exceptionText = ex.ToString();
                 // Cuts the text at the first "場所" so the message shows only the part before it.
-                if (ex2.Contains("場所"))
+                if (exceptionText.Contains("場所"))
 			    {
-					ex2 = ex2.Substring(0, ex2.IndexOf("場所"));
+					exceptionText = exceptionText.Substring(0, exceptionText.IndexOf("場所"));
 			    }
 				System.Windows.Forms.MessageBox.Show("一太郎文書の翻訳中にエラーが発生しました。\r\n"
 					+ "翻訳を中止します。" + "\r\n\r\n" + sInputName + "\r\n\r\n"
-					+ ex2);
+					+ exceptionText);
 				Done(0);
 			}
 		}
