@@ -164,7 +164,7 @@ namespace SupportTaro
                     TaroTimer.Start();
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
 
             }
@@ -364,7 +364,7 @@ namespace SupportTaro
 					this.Done( 1 );
 				}
 			}
-			catch (System.Exception ex)
+			catch (System.Exception)
 			{
 			}
 		}
